@@ -1,0 +1,27 @@
+using DiskSpaceCleaner.Models;
+using DiskSpaceCleaner.Models.AutoClean;
+using Microsoft.Extensions.Logging;
+
+namespace DiskSpaceCleaner.Services
+{
+    /// <summary>
+    /// Servizio di pulizia automatica che gestisce la pulizia intelligente del sistema
+    /// </summary>
+    public partial class AutoCleanService : IAutoCleanService
+    {
+        private readonly AdvancedCleanupService _advancedCleanup;
+        private readonly ILicenseValidationService _licenseValidationService;
+
+        /// <summary>
+        /// The validator is optional and defaults to null, so the licence field may be null and any
+        /// licence check must allow for that.
+        /// </summary>
+        public AutoCleanService(ILicenseValidationService licenseValidationService = null)
+        {
+            // Each instance builds its own cleanup component rather than receiving one from the
+            // caller.
+            _advancedCleanup = new AdvancedCleanupService();
+            _licenseValidationService = licenseValidationService;
+        }
+    }
+}
