@@ -10,7 +10,6 @@ namespace DiskSpaceCleaner.Services
     public partial class AutoCleanService : IAutoCleanService
     {
         private readonly AdvancedCleanupService _advancedCleanup;
-        private readonly ILicenseValidationService _licenseValidationService;
 
         /// <summary>
         /// The validator is optional and defaults to null, so the licence field may be null and any

@@ -46,8 +46,8 @@ namespace DiskSpaceCleaner.Services
         /// </summary>
         /// <param name="items">Items to clean.</param>
         /// <param name="cancellationToken">Cancellation token.</param>
-        /// <returns>Dictionary with cleanup results and list of errors.</returns>
-        Task<(Dictionary<string, bool> Results, List<string> Errors)> ExecuteMultipleCleanupAsync(
+        /// <returns>Dictionary with cleanup results and the names of the items that need a restart.</returns>
+        Task<(Dictionary<string, bool> Results, List<string> RequiresReboot)> ExecuteMultipleCleanupAsync(
             IEnumerable<CleanupItem> items,
             CancellationToken cancellationToken = default);
     }

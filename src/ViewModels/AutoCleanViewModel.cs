@@ -230,7 +230,7 @@ namespace DiskSpaceCleaner.ViewModels
             }
 
             // 检查是否有高风险项目需要确认
-            var highRiskItems = selectedItems.Where(x => x.Risk >= CleanupRisk.High).ToList();
+            var highRiskItems = selectedItems.Where(x => x.Risk >= RiskLevel.High).ToList();
             if (highRiskItems.Count > 0)
             {
                 var confirmDialog = new CleanupConfirmationDialog(highRiskItems)
@@ -352,7 +352,7 @@ namespace DiskSpaceCleaner.ViewModels
         {
             // Only items whose risk is at or below Safe are kept. Every other item is explicitly
             // deselected rather than left as it was.
-            var safeItems = AllCleanupItems.Where(x => x.Risk <= CleanupRisk.Safe).ToList();
+            var safeItems = AllCleanupItems.Where(x => x.Risk <= RiskLevel.Safe).ToList();
             System.Diagnostics.Debug.WriteLine($"[AutoCleanVM] 选择安全项目，共 {safeItems.Count} 个");
             
             foreach (var item in AllCleanupItems)
