@@ -18,6 +18,11 @@ namespace DiskSpaceCleaner.Resources.Localization
         }
 
         /// <summary>
+        /// The text of a key, for XAML bindings such as the content list's column headers.
+        /// </summary>
+        public string this[string key] => GetString(key);
+
+        /// <summary>
         /// A key without text gives the key itself.
         /// </summary>
         public string GetString(string key, params object[] args)

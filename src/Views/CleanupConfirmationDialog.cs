@@ -1,4 +1,4 @@
-// SCAFFOLD: replaced by the real windows.
+// SCAFFOLD: replaced by the real dialog (CleanupConfirmationDialog.xaml and .xaml.cs).
 using System.Windows;
 using DiskSpaceCleaner.Models;
 
@@ -9,8 +9,4 @@ namespace DiskSpaceCleaner.Views
         public CleanupConfirmationDialog(List<CleanupItem> highRiskItems) { }
         public bool UserConfirmed { get; private set; }
     }
-
-    public class MigrationFolderSelectionWindow : Window { }
-
-    public class ActivationPromptWindow : Window { }
 }
