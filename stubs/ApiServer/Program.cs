@@ -1,0 +1,1 @@
+ApiServerApp.Create(args).Run();
