@@ -39,7 +39,7 @@ public sealed class AiAndSyncTests : IAsyncLifetime
     private async Task<AIAnalysisService> NewAiServiceAsync(HttpClient http, bool storeKey = true)
     {
         var database = new DatabaseService(TestDb.Factory<ConfigDbContext>(_temp.Path));
-        var crypto = new TestCrypto();
+        var crypto = new CryptoService();
         if (storeKey)
         {
             await database.SetSettingAsync("OpenAIApiKey", crypto.Encrypt("sk-local-test"));
@@ -180,16 +180,6 @@ public sealed class AiAndSyncTests : IAsyncLifetime
         Assert.Equal("All suggestions already exist, no upload needed.", again.Message);
         Assert.Equal([@"*\Games", @"*\Users\*\Videos", @"*\Music"],
             (await PendingRowsAsync("migration_suggestions_pending")).Select(r => r.GetProperty("path_pattern").GetString()));
-    }
-
-    /// <summary>
-    /// Stands in for CryptoService, which another part of the work provides: a reversible encoding.
-    /// </summary>
-    private sealed class TestCrypto : ICryptoService
-    {
-        public string Encrypt(string data) => Convert.ToBase64String(Encoding.UTF8.GetBytes(data));
-
-        public string Decrypt(string encryptedData) => Encoding.UTF8.GetString(Convert.FromBase64String(encryptedData));
     }
 
     private sealed class ProseReplyHandler : HttpMessageHandler
