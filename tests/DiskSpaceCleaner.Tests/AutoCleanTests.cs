@@ -48,6 +48,17 @@ public sealed class AutoCleanTests : IDisposable
     private string Rel(string path) => Path.GetRelativePath(_dir.Path, path).Replace('\\', '/');
 
     [Fact]
+    public void AllFiftyFiveItemsAreListedWithTheirNameAndDescriptionText()
+    {
+        Assert.Equal(55, _items.Select(i => i.Id).Distinct().Count());
+        Assert.All(_items, i =>
+        {
+            Assert.False(string.IsNullOrWhiteSpace(i.Name) || i.Name == $"CleanupItem_{i.Id}_Name", i.Id);
+            Assert.False(string.IsNullOrWhiteSpace(i.Description) || i.Description == $"CleanupItem_{i.Id}_Desc", i.Id);
+        });
+    }
+
+    [Fact]
     public async Task ScanFindsTempAndPrefetchFilesOfEveryUserAndCleanRemovesThem()
     {
         _dir.File("Windows/Temp/a.tmp", 100);
