@@ -305,7 +305,7 @@ namespace DiskSpaceCleaner.ViewModels
         /// Moves each folder into targetFolder (as targetFolder\name), leaving a junction behind.
         /// </summary>
         public Task MoveFoldersAsync(IEnumerable<FolderInfo> folders, string targetFolder) =>
-            MoveAsync("Move", folders.Select(f => (f, Path.Combine(targetFolder, f.Name))));
+            MoveAsync("Move", folders.Select(f => (f, targetFolder)));
 
         /// <summary>
         /// Moves the suggested folders to the same path on the target drive (C:\Program
@@ -314,8 +314,11 @@ namespace DiskSpaceCleaner.ViewModels
         public Task MigrateToDriveAsync(IEnumerable<MigrationItem> items, string driveRoot) =>
             MoveAsync("Migration", items.Select(i => (
                 FindFolder(i.Path) ?? new FolderInfo { Path = i.Path, Size = i.Size },
-                Path.Combine(driveRoot, Path.GetRelativePath(Path.GetPathRoot(i.Path)!, i.Path)))));
+                Path.Combine(driveRoot, Path.GetRelativePath(Path.GetPathRoot(i.Path)!, Path.GetDirectoryName(i.Path)!)))));
 
+        /// <summary>
+        /// Each folder goes into its destination folder under its own name.
+        /// </summary>
         private Task MoveAsync(string operation, IEnumerable<(FolderInfo Folder, string Destination)> moves) => RunAsync(operation, async token =>
         {
             int moved = 0, total = 0;

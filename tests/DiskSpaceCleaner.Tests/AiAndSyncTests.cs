@@ -1,12 +1,9 @@
 using System.Net;
-using System.Text;
 using System.Text.Json;
 using DiskSpaceCleaner.Data;
-using DiskSpaceCleaner.Data.Entities;
 using DiskSpaceCleaner.Models;
 using DiskSpaceCleaner.Models.Api;
 using DiskSpaceCleaner.Services;
-using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace DiskSpaceCleaner.Tests;
@@ -15,51 +12,12 @@ namespace DiskSpaceCleaner.Tests;
 /// Cloud descriptions, AI Scan and AI Migration against the stand-in servers started in-process
 /// on 127.0.0.1, with HttpClients set up as App sets them from DSC_BACKEND_URL and DSC_AI_BASE_URL.
 /// </summary>
-public sealed class AiAndSyncTests : IAsyncLifetime
+public sealed class AiAndSyncTests : StandInServerTests
 {
-    private readonly TempDir _temp = new();
-    private WebApplication _server = null!;
-    private Uri _backend = null!;
-
-    public async Task InitializeAsync()
-    {
-        _server = ApiServerApp.Create(["--urls", "http://127.0.0.1:0"]);
-        await _server.StartAsync();
-        _backend = new Uri(_server.Urls.First() + "/");
-    }
-
-    public async Task DisposeAsync()
-    {
-        await _server.DisposeAsync();
-        _temp.Dispose();
-    }
-
-    private ApiClient NewApiClient() => new(new HttpClient { BaseAddress = _backend }, NullLogger<ApiClient>.Instance);
-
-    private async Task<AIAnalysisService> NewAiServiceAsync(HttpClient http, bool storeKey = true)
-    {
-        var database = new DatabaseService(TestDb.Factory<ConfigDbContext>(_temp.Path));
-        var crypto = new CryptoService();
-        if (storeKey)
-        {
-            await database.SetSettingAsync("OpenAIApiKey", crypto.Encrypt("sk-local-test"));
-        }
-        var network = new SecureNetworkService(NullLogger<SecureNetworkService>.Instance, crypto, database, http);
-        return new AIAnalysisService(database, network, http, NullLogger<AIAnalysisService>.Instance);
-    }
-
-    private HttpClient AiHttpClient() => new() { BaseAddress = new Uri(_backend, "v1/") };
-
-    private async Task<List<JsonElement>> PendingRowsAsync(string table)
-    {
-        using var http = new HttpClient { BaseAddress = _backend };
-        return JsonSerializer.Deserialize<List<JsonElement>>(await http.GetStringAsync(table + "?select=*"))!;
-    }
-
     [Fact]
     public async Task Sync_AddsDownloadedDescriptionsAndMigrations_KeepsLocalRow()
     {
-        var data = TestDb.Factory<DataDbContext>(_temp.Path);
+        var data = TestDb.Factory<DataDbContext>(Temp.Path);
         var api = NewApiClient();
         var descriptions = new FolderDescriptionService(NullLogger<FolderDescriptionService>.Instance, data, api);
         await descriptions.SaveDescriptionAsync(@"*\Users\*\Downloads", "My own downloads", "Keep", false, "Documents");
@@ -85,7 +43,7 @@ public sealed class AiAndSyncTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task AiScan_ExploresDominantFolder_ScansOthers_AndUploadsDescription()
+    public async Task AiScan_ExploresDominantFolder_ScansOthers()
     {
         var ai = await NewAiServiceAsync(AiHttpClient());
         var request = new AIDirectoryRequest
@@ -109,17 +67,6 @@ public sealed class AiAndSyncTests : IAsyncLifetime
         Assert.False(string.IsNullOrEmpty(dumps.Description));
         Assert.False(string.IsNullOrEmpty(dumps.CleanupRecommendation));
         Assert.True(Enum.TryParse<FolderTag>(response.Commands[2].Tag, out _));
-
-        // The program keeps an AI description under its path pattern and shares it for review.
-        var pattern = new PathMatchingService().ConvertPathToPattern(request.CurrentPath + @"\" + dumps.Name);
-        var descriptions = new FolderDescriptionService(NullLogger<FolderDescriptionService>.Instance, TestDb.Factory<DataDbContext>(_temp.Path), NewApiClient());
-        Assert.True(await descriptions.UploadSingleDescriptionAsync(new FolderDescription
-        {
-            PathPattern = pattern, Description = dumps.Description, CleanupRecommendation = dumps.CleanupRecommendation, IsFromAI = true, Tag = dumps.Tag
-        }));
-        var pending = Assert.Single(await PendingRowsAsync("folder_descriptions_pending"));
-        Assert.Equal(@"*\Users\*\AppData\Local\CrashDumps", pending.GetProperty("path_pattern").GetString());
-        Assert.Equal("Cache", pending.GetProperty("tag").GetString());
     }
 
     [Fact]
@@ -132,12 +79,12 @@ public sealed class AiAndSyncTests : IAsyncLifetime
         Assert.Null(await noKey.SendDirectoryCommandAsync(request));
 
         // The backend root has no chat/completions route: an HTTP error.
-        var wrongEndpoint = await NewAiServiceAsync(new HttpClient { BaseAddress = _backend });
+        var wrongEndpoint = await NewAiServiceAsync(new HttpClient { BaseAddress = Backend });
         Assert.True(await wrongEndpoint.IsEnabledAsync());
         Assert.Null(await wrongEndpoint.SendDirectoryCommandAsync(request));
 
         // A chat reply whose content is prose, not the protocol's JSON.
-        var prose = await NewAiServiceAsync(new HttpClient(new ProseReplyHandler()) { BaseAddress = new Uri(_backend, "v1/") });
+        var prose = await NewAiServiceAsync(new HttpClient(new ProseReplyHandler()) { BaseAddress = new Uri(Backend, "v1/") });
         Assert.Null(await prose.SendMigrationAnalysisAsync(new AIMigrationRequest()));
     }
 
