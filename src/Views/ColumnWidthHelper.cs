@@ -1,6 +1,4 @@
-using System.Globalization;
 using System.Windows;
-using System.Windows.Data;
 
 namespace DiskSpaceCleaner.Views
 {
@@ -39,27 +37,5 @@ namespace DiskSpaceCleaner.Views
         public static void SetDescriptionWidth(DependencyObject o, double value) => o.SetValue(DescriptionWidthProperty, value);
         public static double GetRecommendationWidth(DependencyObject o) => (double)o.GetValue(RecommendationWidthProperty);
         public static void SetRecommendationWidth(DependencyObject o, double value) => o.SetValue(RecommendationWidthProperty, value);
-    }
-
-    /// <summary>
-    /// Shows a byte count with its unit (1536 gives "1.5 KB"), for the Size columns.
-    /// </summary>
-    public class SizeTextConverter : IValueConverter
-    {
-        private static readonly string[] Units = { "B", "KB", "MB", "GB", "TB" };
-
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            var size = System.Convert.ToDouble(value, culture);
-            var unit = 0;
-            for (; size >= 1024 && unit < Units.Length - 1; unit++)
-            {
-                size /= 1024;
-            }
-            return $"{size.ToString("0.#", culture)} {Units[unit]}";
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
-            throw new NotSupportedException();
     }
 }
