@@ -192,6 +192,9 @@ public sealed class MainViewModelTests : StandInServerTests
             }
             Temp.File("home/AppData/LocalLow/Tiny/x.bin", 10);
             await _backups.CreateBackupAsync(tool, Path.Combine(Temp.Path, "elsewhere/BigTool"), 600L << 20);
+            var scanned = await new ProgramFilesScanService(NullLogger<ProgramFilesScanService>.Instance).ScanAppDataLocalLowAsync();
+            Assert.Equal([("BigTool", 600L << 20, "AppDataLocalLow"), ("Tiny", 10L, "AppDataLocalLow")],
+                scanned.OrderBy(a => a.Name).Select(a => (a.Name, a.Size, a.SourceType)));
 
             var (response, migrated) = await _vm.AnalyzeMigrationAsync(["AppDataLocalLow"]);
 

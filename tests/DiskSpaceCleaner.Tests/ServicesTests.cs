@@ -204,4 +204,19 @@ public class ServicesTests
         Assert.Equal(".txt", extensions.First().Key);
         Assert.Equal(new Dictionary<string, int> { [".txt"] = 2, [".bin"] = 1, [".dat"] = 1, ["(none)"] = 1 }, extensions);
     }
+
+    [Fact]
+    public void PathMatching_PatternsKeepFolderNamesAndHideDrivesAndUserNames()
+    {
+        var paths = new PathMatchingService();
+
+        Assert.Equal("*/Users/*/AppData/Local/Temp", paths.ConvertPathToPattern(@"D:\Users\ann\AppData\Local\Temp"));
+        Assert.Equal("*", paths.ConvertPathToPattern("C:"));
+        // One star stays inside a folder name, two span folders; case, slashes and a trailing slash do not matter.
+        Assert.True(paths.IsPathMatch(@"E:\Users\Bob\AppData\Local\Temp\", "*/users/*/appdata/local/temp"));
+        Assert.False(paths.IsPathMatch(@"C:\Users\Ann\Old\AppData", "*/Users/*/AppData"));
+        Assert.True(paths.IsPathMatch(@"C:\Users\Ann\Old\AppData", "*/Users/**/AppData"));
+        Assert.False(paths.IsPathMatch("", "*"));
+        Assert.Equal("*/Games", paths.FindMatchingPattern(@"E:\Games", ["*/Music", "*/Games", "**"]));
+    }
 }
