@@ -484,7 +484,7 @@ namespace DiskSpaceCleaner.ViewModels
                         }).ToList()
                     });
                 }
-                migrated.UnionWith((await _hardLinkBackupService.GetAllBackupsAsync()).Where(b => b.Status == "Active").Select(b => b.SourcePath));
+                migrated.UnionWith((await _hardLinkBackupService.GetAllBackupsAsync()).Select(b => b.SourcePath));
                 StatusMessage = $"The AI suggests moving {response?.Migrations.Count ?? 0} folders";
             });
             return (response, migrated);
