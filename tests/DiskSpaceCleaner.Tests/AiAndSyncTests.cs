@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text.Json;
 using DiskSpaceCleaner.Data;
 using DiskSpaceCleaner.Models;
 using DiskSpaceCleaner.Models.Api;
