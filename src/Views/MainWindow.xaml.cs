@@ -633,8 +633,28 @@ namespace DiskSpaceCleaner.Views
             }
         }
 
+        /// <summary>
+        /// Lays the tree out after its ancestors were expanded, then walks the item containers
+        /// from the root down to the folder; stops quietly when one is missing.
+        /// </summary>
         private void ScrollToTreeViewItem(FolderInfo folder)
         {
+            FolderTree.UpdateLayout();
+            var chain = new Stack<FolderInfo>();
+            for (var current = folder; current != null; current = current.Parent)
+                chain.Push(current);
+
+            ItemsControl container = FolderTree;
+            while (chain.Count > 0)
+            {
+                if (container.ItemContainerGenerator.ContainerFromItem(chain.Pop()) is not TreeViewItem item)
+                    return;
+                container = item;
+            }
+
+            var target = (TreeViewItem)container;
+            target.IsSelected = true;
+            target.BringIntoView();
         }
 
         /// <summary>
