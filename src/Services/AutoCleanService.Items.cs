@@ -104,6 +104,21 @@ public partial class AutoCleanService
         CleanupHelper.DeleteFiles(FileLocations[stem](), removeLocations);
 
     /// <summary>
+    /// Deletes the locations after giving them to the Administrators group (named by its SID,
+    /// which is the same in every Windows language): the files of an earlier Windows belong to
+    /// TrustedInstaller, and Administrators may only read them.
+    /// </summary>
+    private bool CleanTakenOver(string stem)
+    {
+        foreach (var location in FileLocations[stem]().Where(Directory.Exists))
+        {
+            SystemTool("takeown.exe", $"/F \"{location}\" /R /A");
+            SystemTool("icacls.exe", $"\"{location}\" /grant *S-1-5-32-544:F /T /C /Q");
+        }
+        return CleanFiles(stem, removeLocations: true);
+    }
+
+    /// <summary>
     /// Windows Installer packages (.msi/.msp) in the Installer folder that no installed product or
     /// patch refers to as its LocalPackage. Nothing is listed when the Installer registration
     /// cannot be read.
@@ -132,8 +147,8 @@ public partial class AutoCleanService
 
     /// <summary>
     /// Profile folders Windows made for a temporary sign-in (TEMP, TEMP.*) and profile folders
-    /// that no account in the ProfileList refers to any more. The shared folders (Public,
-    /// Default) are never listed.
+    /// (those holding an NTUSER.DAT) that no account in the ProfileList refers to any more. The
+    /// shared folders (Public, Default) are never listed.
     /// </summary>
     private static IEnumerable<string> TemporaryUserProfiles()
     {
@@ -151,7 +166,8 @@ public partial class AutoCleanService
         {
             var name = Path.GetFileName(profile);
             return name.Equals("TEMP", StringComparison.OrdinalIgnoreCase) || name.StartsWith("TEMP.", StringComparison.OrdinalIgnoreCase)
-                || (!known.Contains(profile) && !shared.Contains(name, StringComparer.OrdinalIgnoreCase));
+                || (!known.Contains(profile) && !shared.Contains(name, StringComparer.OrdinalIgnoreCase)
+                    && File.Exists(Path.Combine(profile, "NTUSER.DAT")));
         }).ToList();
     }
 
@@ -268,7 +284,7 @@ public partial class AutoCleanService
     private bool CleanInstallerCache() => CleanFiles("InstallerCache");
     private bool CleanPackageCache() => CleanFiles("PackageCache");
     private bool CleanBrokenShortcuts() => CleanFiles("BrokenShortcuts");
-    private bool CleanWindowsOld() => CleanFiles("WindowsOld", removeLocations: true);
+    private bool CleanWindowsOld() => CleanTakenOver("WindowsOld");
     private bool CleanOneDriveCache() => CleanFiles("OneDriveCache");
     private bool CleanVSInstallerCache() => CleanFiles("VSInstallerCache");
     private bool CleanOfficeInstaller() => CleanFiles("OfficeInstaller");
@@ -284,6 +300,6 @@ public partial class AutoCleanService
     private bool Clean3DRenderingSoftwareAll() => CleanFiles("3DRenderingSoftwareAll");
     private bool CleanMediaComposer() => CleanFiles("MediaComposer");
     private bool CleanTempUserProfiles() => CleanFiles("TempUserProfiles", removeLocations: true);
-    private bool CleanDeprecatedUpgrade() => CleanFiles("DeprecatedUpgrade", removeLocations: true);
+    private bool CleanDeprecatedUpgrade() => CleanTakenOver("DeprecatedUpgrade");
     private bool CleanDeprecatedCache() => CleanFiles("DeprecatedCache", removeLocations: true);
 }

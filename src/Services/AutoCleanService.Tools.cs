@@ -19,8 +19,9 @@ public partial class AutoCleanService
     private const string CorruptedAppx = "Get-AppxPackage -AllUsers | Where-Object { $_.Status -match 'Modified|Tampered|NeedsRemediation' -or -not $_.InstallLocation -or -not (Test-Path (Join-Path $_.InstallLocation 'AppxManifest.xml')) }";
 
     // Installed language packs whose language is neither in the user's language list nor the
-    // display or system language. The language tag is the fourth part of the package name.
-    private const string UnusedLanguagePacks = "$used = @((Get-WinUserLanguageList).LanguageTag) + (Get-UICulture).Name + (Get-WinSystemLocale).Name; Get-WindowsPackage -Online | Where-Object { $_.PackageName -like '*LanguagePack*' -and $_.PackageState -eq 'Installed' -and $used -notcontains ($_.PackageName -split '~')[3] }";
+    // display or system language. The language tag is the fourth part of the package name; the
+    // list's tags are also taken without their script (zh-Hans-CN as zh-CN), as packs name them.
+    private const string UnusedLanguagePacks = "$used = @((Get-WinUserLanguageList).LanguageTag | ForEach-Object { $_; $_ -replace '-[A-Za-z]{4}(?=-|$)' }) + (Get-UICulture).Name + (Get-WinSystemLocale).Name; Get-WindowsPackage -Online | Where-Object { $_.PackageName -like '*LanguagePack*' -and $_.PackageState -eq 'Installed' -and $used -notcontains ($_.PackageName -split '~')[3] }";
 
     private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
 
@@ -35,11 +36,19 @@ public partial class AutoCleanService
 
     private bool SystemTool(string exeName, string arguments) => _advancedCleanup.RunSystemTool(exeName, arguments).ExitCode == 0;
 
-    private long ShadowStorage(string arguments, CancellationToken ct) =>
-        AdvancedCleanupService.ReadSizes(_advancedCleanup.RunSystemTool("vssadmin.exe", "list shadowstorage" + arguments, ct).Output, "Used Shadow Copy Storage space");
+    /// <summary>
+    /// The bytes the shadow copies use (UsedSpace of Win32_ShadowStorage, which has no translated
+    /// labels), only the given drive's when one is named.
+    /// </summary>
+    private long ShadowStorage(string? drive, CancellationToken ct)
+    {
+        var filter = drive == null ? string.Empty : $" | Where-Object {{ $_.Volume.DeviceID -eq (Get-CimInstance Win32_Volume -Filter \"DriveLetter='{drive}'\").DeviceID }}";
+        return long.TryParse(PowerShellLines("(Get-CimInstance Win32_ShadowStorage" + filter + " | Measure-Object UsedSpace -Sum).Sum", ct).FirstOrDefault(), out var size) ? size : 0;
+    }
 
+    // DISM prints its labels in English with /English, whatever the Windows language.
     private long ComponentStore(string label, CancellationToken ct) =>
-        AdvancedCleanupService.ReadSizes(_advancedCleanup.RunSystemTool("Dism.exe", "/Online /Cleanup-Image /AnalyzeComponentStore", ct).Output, label);
+        AdvancedCleanupService.ReadSizes(_advancedCleanup.RunSystemTool("Dism.exe", "/English /Online /Cleanup-Image /AnalyzeComponentStore", ct).Output, label);
 
     private (long size, List<(string path, long size)> files) ScanAppx(string packages, CancellationToken ct) =>
         CleanupHelper.ListFiles(PowerShellLines(packages + " | ForEach-Object { $_.InstallLocation }", ct), ct);
@@ -100,8 +109,8 @@ public partial class AutoCleanService
     }
 
     private (long size, List<(string path, long size)> files) ScanSystemRestoreWithFiles(CancellationToken ct) =>
-        SizeOnly(ShadowStorage($" /for={CleanupHelper.GetSystemDrive()}", ct));
-    private (long size, List<(string path, long size)> files) ScanVSSWithFiles(CancellationToken ct) => SizeOnly(ShadowStorage(string.Empty, ct));
+        SizeOnly(ShadowStorage(CleanupHelper.GetSystemDrive().TrimEnd(Path.DirectorySeparatorChar), ct));
+    private (long size, List<(string path, long size)> files) ScanVSSWithFiles(CancellationToken ct) => SizeOnly(ShadowStorage(null, ct));
     private (long size, List<(string path, long size)> files) ScanWinSxSSupersededWithFiles(CancellationToken ct) => SizeOnly(ComponentStore("Backups and Disabled Features", ct));
     private (long size, List<(string path, long size)> files) ScanDismComponentsWithFiles(CancellationToken ct) => SizeOnly(ComponentStore("Cache and Temporary Data", ct));
     private (long size, List<(string path, long size)> files) ScanOutdatedAppxWithFiles(CancellationToken ct) => ScanAppx(OutdatedAppx, ct);

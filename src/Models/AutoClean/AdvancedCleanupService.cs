@@ -9,8 +9,9 @@ namespace DiskSpaceCleaner.Models.AutoClean
 {
     /// <summary>
     /// Runs the Windows tools behind the Auto Clean items that are not plain files (powercfg,
-    /// vssadmin, DISM, wevtutil, PowerShell, diskpart, wsl, docker) and gives back their exit code
-    /// and output. The system tools are started from the System32 folder of the Windows directory.
+    /// vssadmin, DISM, wevtutil, PowerShell, diskpart, wsl, docker, takeown, icacls) and gives
+    /// back their exit code and output. The system tools are started from the System32 folder of
+    /// the Windows directory.
     /// </summary>
     public class AdvancedCleanupService
     {
@@ -18,7 +19,8 @@ namespace DiskSpaceCleaner.Models.AutoClean
 
         /// <summary>
         /// Runs a program and waits for it. A program that cannot be started gives exit code -1;
-        /// a cancelled token kills it and also gives -1. The output is the standard output only.
+        /// a cancelled token kills it and also gives -1. The output is the standard output only. Its
+        /// input is closed at once, so a program that asks a question cannot wait for an answer.
         /// </summary>
         public (int ExitCode, string Output) Run(string fileName, string arguments, CancellationToken ct = default, Encoding? outputEncoding = null)
         {
@@ -28,10 +30,12 @@ namespace DiskSpaceCleaner.Models.AutoClean
                 {
                     UseShellExecute = false,
                     CreateNoWindow = true,
+                    RedirectStandardInput = true,
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
                     StandardOutputEncoding = outputEncoding
                 })!;
+                process.StandardInput.Close();
                 var output = process.StandardOutput.ReadToEndAsync();
                 var errors = process.StandardError.ReadToEndAsync();
                 try
