@@ -118,13 +118,20 @@ public class ApiClient : IApiClient
             var descriptionsTask = _httpClient.GetAsync("folder_descriptions?select=*");
             var migrationsTask = _httpClient.GetAsync("migration_suggestions?select=*");
 
-            await Task.WhenAll(descriptionsTask, migrationsTask);
+            try
+            {
+                await Task.WhenAll(descriptionsTask, migrationsTask);
+            }
+            catch when (descriptionsTask.IsCompletedSuccessfully)
+            {
+                // The migration suggestions are optional: their failed request alone does not fail the download.
+            }
 
             var descriptionsResponse = await descriptionsTask;
-            var migrationsResponse = await migrationsTask;
+            var migrationsResponse = migrationsTask.IsCompletedSuccessfully ? migrationsTask.Result : null;
 
             System.Diagnostics.Debug.WriteLine($"[ApiClient] folder_descriptions 响应状态码: {descriptionsResponse.StatusCode}");
-            System.Diagnostics.Debug.WriteLine($"[ApiClient] migration_suggestions 响应状态码: {migrationsResponse.StatusCode}");
+            System.Diagnostics.Debug.WriteLine($"[ApiClient] migration_suggestions 响应状态码: {migrationsResponse?.StatusCode}");
 
             // Descriptions are required; a failed descriptions request fails the whole call even
             // if migrations succeeded.
@@ -178,7 +185,7 @@ public class ApiClient : IApiClient
             }
 
             // 如果 migration_suggestions 请求成功，解析并合并
-            if (migrationsResponse.IsSuccessStatusCode)
+            if (migrationsResponse?.IsSuccessStatusCode == true)
             {
                 var migrationsContent = await migrationsResponse.Content.ReadAsStringAsync();
                 var supabaseMigrations = System.Text.Json.JsonSerializer.Deserialize<List<SupbaseMigrationSuggestion>>(migrationsContent);
@@ -561,9 +568,9 @@ public class ApiClient : IApiClient
         handler.SslOptions.RemoteCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
         {
             // For simplicity, we first check if the cert is valid in general
-            if (sslPolicyErrors == SslPolicyErrors.None)
+            if (sslPolicyErrors != SslPolicyErrors.None)
             {
-                return true;
+                return false;
             }
 
             // Then, we pin the public key
@@ -577,7 +584,7 @@ public class ApiClient : IApiClient
                 return String.Equals(publicKey, ServerPublicKeyHashPlaceholder, StringComparison.OrdinalIgnoreCase);
             }
 
-            // Reached only when validation failed and no certificate was supplied.
+            // Reached only when no certificate was supplied.
             return false;
         };
 

@@ -203,7 +203,7 @@ public partial class AutoCleanService : IAutoCleanService
                     return false;
                 }
 
-                // Any Id not listed returns false, which the batch loop still records as success.
+                // Any Id not listed returns false, which the batch loop records as a failure.
                 var isSuccess = item.Id switch
                 {
                     "Temp_All" => CleanAllTemp(),
@@ -372,21 +372,18 @@ public partial class AutoCleanService : IAutoCleanService
             try
             {
                 var success = await ExecuteCleanupItemAsync(item, cancellationToken);
-                // The reboot list is filled by item Id alone, before and regardless of the cleanup
-                // outcome, so a pagefile or hibernation item that was refused or failed still
-                // shows up as needing a restart. The list holds display names, not Ids.
-                if (item.Id == "SystemCore_Pagefile" || item.Id == "SystemCore_Hibernation")
+                // Only a pagefile or hibernation item that was cleaned needs a restart. The list
+                // holds display names, not Ids.
+                if (success && (item.Id == "SystemCore_Pagefile" || item.Id == "SystemCore_Hibernation"))
                 {
                     requiresReboot.Add(item.Name);
                 }
-                // results[item.Id] is always set to true here, whatever ExecuteCleanupItemAsync
-                // returned, so callers cannot tell from this dictionary whether the cleanup
-                // routine reported success. The returned bool is only used below to choose an
-                // extra debug line.
-                results[item.Id] = true; // 用户已授权清理，标记为成功
-                item.StatusMessage = LocalizationManager.Instance.GetString("AutoCleanService_CleanComplete");
-                Debug.WriteLine($"[清理] ✓ 清理成功: {item.Name}");
-                Debug.WriteLine($"[清理] 释放空间: {FormatSize(sizeBeforeClean)}");
+                // A refused item, or one whose files were not all removed (some may be in use),
+                // is recorded as failed.
+                results[item.Id] = success;
+                item.StatusMessage = LocalizationManager.Instance.GetString(success ? "AutoCleanService_CleanComplete" : "AutoCleanService_CleanIncomplete");
+                Debug.WriteLine($"[清理] {(success ? "✓" : "✗")} 清理: {item.Name}");
+                Debug.WriteLine($"[清理] 预估大小: {FormatSize(sizeBeforeClean)}");
                 if (!success)
                 {
                     Debug.WriteLine($"[清理] 注意: 部分文件可能正在使用中");
@@ -394,12 +391,11 @@ public partial class AutoCleanService : IAutoCleanService
             }
             catch (Exception ex)
             {
-                // An exception from the cleanup call is also recorded as true and given the same
-                // completion message, so the result dictionary never holds false for an item that
-                // was reached. Items skipped by cancellation get no entry at all.
-                results[item.Id] = true; // 即使有异常，用户授权后也标记为成功（部分文件可能正在使用）
-                item.StatusMessage = LocalizationManager.Instance.GetString("AutoCleanService_CleanComplete");
-                Debug.WriteLine($"[清理] ✓ 清理完成: {item.Name}（部分文件可能正在使用中）");
+                // An exception from the cleanup call, such as cancellation, is recorded as failed.
+                // Items skipped by cancellation get no entry at all.
+                results[item.Id] = false;
+                item.StatusMessage = LocalizationManager.Instance.GetString("AutoCleanService_CleanIncomplete");
+                Debug.WriteLine($"[清理] ✗ 清理未完成: {item.Name}");
                 Debug.WriteLine($"[清理] 详细信息: {ex.Message}");
             }
             finally

@@ -60,11 +60,11 @@ public class FolderDescriptionService : IFolderDescriptionService
             
             return null;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Any failure, including cancellation, is reported as "no match", so callers cannot
-            // tell an error apart from a missing description.
-            return null;
+            // A failure, including cancellation, reaches the caller rather than passing for "no match".
+            _logger.LogError(ex, "查找文件夹描述时出错");
+            throw;
         }
     }
 
@@ -117,13 +117,13 @@ public class FolderDescriptionService : IFolderDescriptionService
                 context.FolderDescriptions.Add(newDescription);
             }
             
-            // Errors, including cancellation, are swallowed, so a caller cannot know whether the
-            // save happened.
             await context.SaveChangesAsync(cancellationToken);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // 静默处理保存错误
+            // A failure, including cancellation, reaches the caller, so nothing passes for saved.
+            _logger.LogError(ex, "保存文件夹描述时出错");
+            throw;
         }
     }
 

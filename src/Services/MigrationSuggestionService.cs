@@ -74,10 +74,9 @@ public class MigrationSuggestionService : IMigrationSuggestionService
         }
         catch (Exception ex)
         {
-            // Any failure, including cancellation, yields null, the same result as "no match", so
-            // callers cannot tell the two apart.
+            // A failure, including cancellation, reaches the caller rather than passing for "no match".
             _logger.LogError(ex, "查找迁移建议时出错");
-            return null;
+            throw;
         }
     }
 

@@ -841,10 +841,10 @@ namespace DiskSpaceCleaner.Services
                 var dir = new DirectoryInfo(path);
                 long size = 0;
                 
-                // GetFiles with AllDirectories builds the full file list before the sum starts. An
-                // access-denied subfolder anywhere in the tree throws here and sends the whole
-                // call to the catch, which returns 0 rather than a partial total.
-                foreach (var file in dir.GetFiles("*", SearchOption.AllDirectories))
+                // GetFiles builds the full file list before the sum starts. Subfolders that cannot
+                // be read are skipped, so the total covers what could be read; hidden and system
+                // files count too.
+                foreach (var file in dir.GetFiles("*", new System.IO.EnumerationOptions { RecurseSubdirectories = true, AttributesToSkip = 0 }))
                 {
                     try
                     {
@@ -861,7 +861,7 @@ namespace DiskSpaceCleaner.Services
             catch (Exception ex)
             {
                 Debug.WriteLine($"[ProSoftware] 计算目录大小失败 {path}: {ex.Message}");
-                // A result of 0 can mean the folder is empty, missing, or could not be fully read.
+                // A result of 0 can mean the folder is empty, missing, or could not be read.
                 return 0;
             }
         }

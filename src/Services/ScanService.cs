@@ -65,7 +65,8 @@ namespace DiskSpaceCleaner.Services
             {
                 var results = new List<FolderInfo>();
                 var allDirectories = new List<string>();
-                var tempPath = _fileSystem.Path.GetFullPath(_fileSystem.Path.GetTempPath());
+                // GetTempPath ends with a separator; the enumerated paths it is compared with do not.
+                var tempPath = _fileSystem.Path.TrimEndingDirectorySeparator(_fileSystem.Path.GetFullPath(_fileSystem.Path.GetTempPath()));
                 var junctionPoints = new HashSet<string>(StringComparer.OrdinalIgnoreCase); // 存储Junction点
                 var migratedDestinations = new HashSet<string>(StringComparer.OrdinalIgnoreCase); // 存储已迁移的目标路径
 

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -18,6 +19,8 @@ namespace DiskSpaceCleaner.Services
         private readonly ICryptoService _cryptoService;
         private readonly DatabaseService _databaseService;
         private readonly HttpClient _httpClient;
+        // 已接受的认证头随机数，同一认证头不能再次使用
+        private readonly ConcurrentDictionary<string, bool> _usedNonces = new();
         
         // 端点混淆映射
         private readonly Dictionary<string, string> _endpointMapping = new()
@@ -179,11 +182,14 @@ namespace DiskSpaceCleaner.Services
                 var signatureData = $"{apiKey}|{timestamp}|{nonce}";
                 var expectedSignature = ComputeHmacSha256(signatureData, "your-secret-salt");
                 
-                // Nonces are not recorded, so the same header is accepted repeatedly within the
-                // window.
                 if (receivedSignature != expectedSignature)
                 {
                     throw new SecurityException("认证头签名验证失败");
+                }
+
+                if (!_usedNonces.TryAdd(nonce, true))
+                {
+                    throw new SecurityException("认证头已被使用");
                 }
                 
                 var result = $"Bearer {apiKey}";

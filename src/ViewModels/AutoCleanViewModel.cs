@@ -244,7 +244,7 @@ namespace DiskSpaceCleaner.ViewModels
                 // and the busy flags are never set.
                 if (!confirmDialog.UserConfirmed)
                 {
-                    StatusMessage = LocalizationManager.Instance.GetString("MainViewModel_MigrationCancelled");
+                    StatusMessage = LocalizationManager.Instance.GetString("AutoCleanViewModel_CleanCancelled");
                     return;
                 }
             }

@@ -1,4 +1,7 @@
 using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using DiskSpaceCleaner.Data;
 using DiskSpaceCleaner.Models;
 using DiskSpaceCleaner.Models.Api;
@@ -85,6 +88,26 @@ public sealed class AiAndSyncTests : StandInServerTests
         // A chat reply whose content is prose, not the protocol's JSON.
         var prose = await NewAiServiceAsync(new HttpClient(new ProseReplyHandler()) { BaseAddress = new Uri(Backend, "v1/") });
         Assert.Null(await prose.SendMigrationAnalysisAsync(new AIMigrationRequest()));
+    }
+
+    [Fact]
+    public async Task AiAuthHeaderIsAcceptedOnce_AndAPinlessCertificateIsRefused()
+    {
+        var database = new DatabaseService(TestDb.Factory<ConfigDbContext>(Temp.Path));
+        var crypto = new CryptoService();
+        await database.SetSettingAsync("OpenAIApiKey", crypto.Encrypt("sk-local-test"));
+        var network = new SecureNetworkService(NullLogger<SecureNetworkService>.Instance, crypto, database, new HttpClient());
+        var header = await network.CreateEncryptedAuthHeaderAsync();
+
+        Assert.Equal("Bearer sk-local-test", await network.DecryptAuthHeaderAsync(header));
+        await Assert.ThrowsAsync<SecurityException>(() => network.DecryptAuthHeaderAsync(header));
+
+        // A certificate that passes chain validation but carries another public key than the pinned one.
+        using var key = RSA.Create(2048);
+        using var certificate = new CertificateRequest("CN=backend", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
+        var check = ApiClient.CreateHandlerWithCertPinning().SslOptions.RemoteCertificateValidationCallback!;
+        Assert.False(check(this, certificate, null, SslPolicyErrors.None));
     }
 
     [Fact]

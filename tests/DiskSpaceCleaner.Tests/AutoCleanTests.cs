@@ -115,7 +115,7 @@ public sealed class AutoCleanTests : IDisposable
     }
 
     [Fact]
-    public async Task HibernationIsSizedByItsFileAndReportedForRebootWhenCleaned()
+    public async Task HibernationIsSizedByItsFileAndNotReportedForRebootWhenItsCleanupFails()
     {
         var hiberfil = _dir.File("hiberfil.sys", 4096);
         var hibernation = Item("SystemCore_Hibernation");
@@ -126,10 +126,12 @@ public sealed class AutoCleanTests : IDisposable
         Assert.Equal(hiberfil, Assert.Single(hibernation.ScannedFiles).FilePath);
 
         // powercfg is looked up in the made-up Windows folder, where it does not exist: the
-        // cleanup reports failure and the batch still asks for the reboot.
+        // cleanup fails, and the batch reports it so and asks for no reboot.
         Assert.False(await _service.ExecuteCleanupItemAsync(hibernation));
-        var (_, requiresReboot) = await _service.ExecuteMultipleCleanupAsync([hibernation]);
-        Assert.Equal([hibernation.Name], requiresReboot);
+        var (results, requiresReboot) = await _service.ExecuteMultipleCleanupAsync([hibernation]);
+        Assert.False(results[hibernation.Id]);
+        Assert.NotEqual("Cleaned", hibernation.StatusMessage);
+        Assert.Empty(requiresReboot);
         Assert.True(File.Exists(hiberfil));
     }
 

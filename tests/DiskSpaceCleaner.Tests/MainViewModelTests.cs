@@ -89,6 +89,26 @@ public sealed class MainViewModelTests : StandInServerTests
     }
 
     [Fact]
+    public async Task Scan_ListsTheTempFolderUnderTheThresholdByItsName()
+    {
+        await NewViewModelAsync();
+        Temp.File("scan/Temp/cache.bin", 10);
+        var tmp = Environment.GetEnvironmentVariable("TMPDIR");
+        Environment.SetEnvironmentVariable("TMPDIR", At("Temp"));
+        try
+        {
+            _vm.ScanPath = Root;
+            await _vm.ScanAsync();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TMPDIR", tmp);
+        }
+
+        Assert.Equal(["Temp"], _vm.ScannedFolders.Select(f => f.Name));
+    }
+
+    [Fact]
     public async Task DeleteCheckedFolders_RemovesThemFromDiskAndTree()
     {
         await NewViewModelAsync();
