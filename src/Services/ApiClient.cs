@@ -188,7 +188,7 @@ public class ApiClient : IApiClient
             if (migrationsResponse?.IsSuccessStatusCode == true)
             {
                 var migrationsContent = await migrationsResponse.Content.ReadAsStringAsync();
-                var supabaseMigrations = System.Text.Json.JsonSerializer.Deserialize<List<SupbaseMigrationSuggestion>>(migrationsContent);
+                var supabaseMigrations = System.Text.Json.JsonSerializer.Deserialize<List<SupabaseMigrationSuggestion>>(migrationsContent);
 
                 if (supabaseMigrations != null)
                 {
@@ -286,7 +286,7 @@ public class ApiClient : IApiClient
             if (response.IsSuccessStatusCode)
             {
                 var content = await response.Content.ReadAsStringAsync();
-                var supabaseData = System.Text.Json.JsonSerializer.Deserialize<List<SupbaseMigrationSuggestion>>(content);
+                var supabaseData = System.Text.Json.JsonSerializer.Deserialize<List<SupabaseMigrationSuggestion>>(content);
 
                 if (supabaseData != null)
                 {
@@ -342,7 +342,7 @@ public class ApiClient : IApiClient
     }
 
     // Supabase 返回的模型（对应实际的Supabase表结构）
-    private class SupbaseMigrationSuggestion
+    private class SupabaseMigrationSuggestion
     {
         public string path_pattern { get; set; }
         public string reason { get; set; }

@@ -498,11 +498,11 @@ public partial class AutoCleanService : IAutoCleanService
         Debug.WriteLine("[Scan] 扫描: 缩略图缓存");
         long totalSize = 0;
 
-        var userProfiles = CleanupHelper.GetAllUserLocalAppDataDirectories();
-        foreach (var userProfile in userProfiles)
+        var localAppDataDirs = CleanupHelper.GetAllUserLocalAppDataDirectories();
+        foreach (var localAppData in localAppDataDirs)
         {
             if (ct.IsCancellationRequested) break;
-            var thumbPath = Path.Combine(userProfile, "Microsoft", "Windows", "Explorer");
+            var thumbPath = Path.Combine(localAppData, "Microsoft", "Windows", "Explorer");
             totalSize += CleanupHelper.GetDirectorySize(thumbPath, ct);
         }
 
@@ -515,11 +515,11 @@ public partial class AutoCleanService : IAutoCleanService
         Debug.WriteLine("[Scan] 扫描: 图标缓存");
         long totalSize = 0;
 
-        var userProfiles = CleanupHelper.GetAllUserLocalAppDataDirectories();
-        foreach (var userProfile in userProfiles)
+        var localAppDataDirs = CleanupHelper.GetAllUserLocalAppDataDirectories();
+        foreach (var localAppData in localAppDataDirs)
         {
             if (ct.IsCancellationRequested) break;
-            var dbPath = Path.Combine(userProfile, "IconCache.db");
+            var dbPath = Path.Combine(localAppData, "IconCache.db");
             // Only the single IconCache.db file in each local AppData root is counted. Any other
             // icon cache files elsewhere are left out of the figure.
             if (File.Exists(dbPath))
@@ -537,11 +537,11 @@ public partial class AutoCleanService : IAutoCleanService
         Debug.WriteLine("[Scan] 扫描: WinInet缓存");
         long totalSize = 0;
 
-        var userProfiles = CleanupHelper.GetAllUserLocalAppDataDirectories();
-        foreach (var userProfile in userProfiles)
+        var localAppDataDirs = CleanupHelper.GetAllUserLocalAppDataDirectories();
+        foreach (var localAppData in localAppDataDirs)
         {
             if (ct.IsCancellationRequested) break;
-            var cachePath = Path.Combine(userProfile, "Microsoft", "Windows", "INetCache");
+            var cachePath = Path.Combine(localAppData, "Microsoft", "Windows", "INetCache");
             totalSize += CleanupHelper.GetDirectorySize(cachePath, ct);
         }
 
@@ -554,11 +554,11 @@ public partial class AutoCleanService : IAutoCleanService
         Debug.WriteLine("[Scan] 扫描: WinInet Cookies");
         long totalSize = 0;
 
-        var userProfiles = CleanupHelper.GetAllUserLocalAppDataDirectories();
-        foreach (var userProfile in userProfiles)
+        var localAppDataDirs = CleanupHelper.GetAllUserLocalAppDataDirectories();
+        foreach (var localAppData in localAppDataDirs)
         {
             if (ct.IsCancellationRequested) break;
-            var cookiesPath = Path.Combine(userProfile, "Microsoft", "Windows", "INetCookies");
+            var cookiesPath = Path.Combine(localAppData, "Microsoft", "Windows", "INetCookies");
             totalSize += CleanupHelper.GetDirectorySize(cookiesPath, ct);
         }
 
@@ -571,11 +571,11 @@ public partial class AutoCleanService : IAutoCleanService
         Debug.WriteLine("[Scan] 扫描: D3D着色器缓存");
         long totalSize = 0;
 
-        var userProfiles = CleanupHelper.GetAllUserLocalAppDataDirectories();
-        foreach (var userProfile in userProfiles)
+        var localAppDataDirs = CleanupHelper.GetAllUserLocalAppDataDirectories();
+        foreach (var localAppData in localAppDataDirs)
         {
             if (ct.IsCancellationRequested) break;
-            var cachePath = Path.Combine(userProfile, "D3DSCache");
+            var cachePath = Path.Combine(localAppData, "D3DSCache");
             totalSize += CleanupHelper.GetDirectorySize(cachePath, ct);
         }
 
@@ -588,14 +588,14 @@ public partial class AutoCleanService : IAutoCleanService
         Debug.WriteLine("[Scan] 扫描: .NET程序集缓存");
         long totalSize = 0;
 
-        var userProfiles = CleanupHelper.GetAllUserLocalAppDataDirectories();
-        foreach (var userProfile in userProfiles)
+        var localAppDataDirs = CleanupHelper.GetAllUserLocalAppDataDirectories();
+        foreach (var localAppData in localAppDataDirs)
         {
             if (ct.IsCancellationRequested) break;
             // The size measured here is the NuGet folder under INetCache, which is also inside the
             // path measured by the WinInet cache item, so selecting both items counts those bytes
             // twice in the batch total.
-            var cachePath = Path.Combine(userProfile, "Microsoft", "Windows", "INetCache", "NuGet");
+            var cachePath = Path.Combine(localAppData, "Microsoft", "Windows", "INetCache", "NuGet");
             totalSize += CleanupHelper.GetDirectorySize(cachePath, ct);
         }
 
@@ -608,11 +608,11 @@ public partial class AutoCleanService : IAutoCleanService
         Debug.WriteLine("[Scan] 扫描: 远程桌面缓存");
         long totalSize = 0;
 
-        var userProfiles = CleanupHelper.GetAllUserLocalAppDataDirectories();
-        foreach (var userProfile in userProfiles)
+        var localAppDataDirs = CleanupHelper.GetAllUserLocalAppDataDirectories();
+        foreach (var localAppData in localAppDataDirs)
         {
             if (ct.IsCancellationRequested) break;
-            var cachePath = Path.Combine(userProfile, "Microsoft", "Terminal Server Client", "Cache");
+            var cachePath = Path.Combine(localAppData, "Microsoft", "Terminal Server Client", "Cache");
             totalSize += CleanupHelper.GetDirectorySize(cachePath, ct);
         }
 
@@ -664,13 +664,13 @@ public partial class AutoCleanService : IAutoCleanService
         Debug.WriteLine("[Scan] 扫描: Microsoft Store缓存");
         long totalSize = 0;
 
-        var userProfiles = CleanupHelper.GetAllUserLocalAppDataDirectories();
-        foreach (var userProfile in userProfiles)
+        var localAppDataDirs = CleanupHelper.GetAllUserLocalAppDataDirectories();
+        foreach (var localAppData in localAppDataDirs)
         {
             if (ct.IsCancellationRequested) break;
             // The package folder name is a fixed Store package identity, so only that package's
             // LocalCache is measured for each user.
-            var storePath = Path.Combine(userProfile, "Packages", "Microsoft.WindowsStore_8wekyb3d8bbwe", "LocalCache");
+            var storePath = Path.Combine(localAppData, "Packages", "Microsoft.WindowsStore_8wekyb3d8bbwe", "LocalCache");
             totalSize += CleanupHelper.GetDirectorySize(storePath, ct);
         }
 
@@ -683,21 +683,21 @@ public partial class AutoCleanService : IAutoCleanService
         Debug.WriteLine("[Scan] 扫描: 浏览器缓存");
         long totalSize = 0;
 
-        var userProfiles = CleanupHelper.GetAllUserLocalAppDataDirectories();
-        foreach (var userProfile in userProfiles)
+        var localAppDataDirs = CleanupHelper.GetAllUserLocalAppDataDirectories();
+        foreach (var localAppData in localAppDataDirs)
         {
             if (ct.IsCancellationRequested) break;
 
             // Chrome
-            var chromePath = Path.Combine(userProfile, "Google", "Chrome", "User Data", "Default", "Cache");
+            var chromePath = Path.Combine(localAppData, "Google", "Chrome", "User Data", "Default", "Cache");
             totalSize += CleanupHelper.GetDirectorySize(chromePath, ct);
 
             // Edge
-            var edgePath = Path.Combine(userProfile, "Microsoft", "Edge", "User Data", "Default", "Cache");
+            var edgePath = Path.Combine(localAppData, "Microsoft", "Edge", "User Data", "Default", "Cache");
             totalSize += CleanupHelper.GetDirectorySize(edgePath, ct);
 
             // Firefox
-            var firefoxPath = Path.Combine(userProfile, "Mozilla", "Firefox", "Profiles");
+            var firefoxPath = Path.Combine(localAppData, "Mozilla", "Firefox", "Profiles");
             if (Directory.Exists(firefoxPath))
             {
                 // Directory.GetDirectories is not guarded per user here, so an access error on one

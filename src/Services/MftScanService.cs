@@ -220,8 +220,8 @@ namespace DiskSpaceCleaner.Services
                     }
                 }
 
-                var allKeys = folderData.ToList();
-                foreach (var kvp in allKeys)
+                var folderEntries = folderData.ToList();
+                foreach (var kvp in folderEntries)
                 {
                     if (kvp.Value.parentIndex > 0 && folderData.ContainsKey(kvp.Value.parentIndex))
                     {

@@ -703,15 +703,15 @@ namespace DiskSpaceCleaner.Services
                 }
 
                 // 用户配置目录下的缓存
-                string docCache = Path.Combine(
+                string userConfigDir = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                     @"Redshift"
                 );
                 // Only the Cache child of the roaming Redshift folder is listed, never the
                 // Redshift folder itself.
-                if (Directory.Exists(docCache))
+                if (Directory.Exists(userConfigDir))
                 {
-                    var cacheDir = Path.Combine(docCache, "Cache");
+                    var cacheDir = Path.Combine(userConfigDir, "Cache");
                     if (Directory.Exists(cacheDir))
                     {
                         paths.Add(cacheDir);
@@ -754,13 +754,13 @@ namespace DiskSpaceCleaner.Services
                 }
 
                 // Octane内核缓存
-                string matCache = Path.Combine(
+                string kernelCache = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                     @"OTOY\Octane\Kernels"
                 );
-                if (Directory.Exists(matCache))
+                if (Directory.Exists(kernelCache))
                 {
-                    paths.Add(matCache);
+                    paths.Add(kernelCache);
                 }
 
                 // Octane日志
@@ -784,13 +784,13 @@ namespace DiskSpaceCleaner.Services
                 }
 
                 // 用户配置目录下的材质缓存
-                string docCache = Path.Combine(
+                string materialCache = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                     @"OTOY\Octane\Materials\Cache"
                 );
-                if (Directory.Exists(docCache))
+                if (Directory.Exists(materialCache))
                 {
-                    paths.Add(docCache);
+                    paths.Add(materialCache);
                 }
             }
             catch (Exception ex)

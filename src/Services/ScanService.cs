@@ -129,7 +129,7 @@ namespace DiskSpaceCleaner.Services
                     var tempScanned = 0;
                     // Uses a throwaway result list and a zero threshold, so that only the temp
                     // folder's own total is reported and not its subfolders.
-                    var (tempTotalSize, tempDeletableSize) = ScanDirectory(tempPath, new List<FolderInfo>(), 0, cancellationToken, new List<string>(), ref tempScanned, 0, tempPath, junctionPoints, migratedDestinations);
+                    var (tempTotalSize, _) = ScanDirectory(tempPath, new List<FolderInfo>(), 0, cancellationToken, new List<string>(), ref tempScanned, 0, tempPath, junctionPoints, migratedDestinations);
                     
                     if (tempTotalSize > 0)
                     {
@@ -147,7 +147,7 @@ namespace DiskSpaceCleaner.Services
         /// threshold. Example: threshold 1 GB, folder 3 GB, with a reported 2.5 GB child. The
         /// unclaimed part is 0.5 GB, so the parent is not listed.
         /// </summary>
-        private (long TotalSize, long DeletableSize) ScanDirectory(string path, List<FolderInfo> results, long minSizeThreshold, CancellationToken cancellationToken, List<string> allDirectories, ref int scannedDirectories, int totalDirectories, string tempPath, HashSet<string> junctionPoints = null, HashSet<string> migratedDestinations = null)
+        private (long TotalSize, long ClaimedSize) ScanDirectory(string path, List<FolderInfo> results, long minSizeThreshold, CancellationToken cancellationToken, List<string> allDirectories, ref int scannedDirectories, int totalDirectories, string tempPath, HashSet<string> junctionPoints = null, HashSet<string> migratedDestinations = null)
         {
             if (cancellationToken.IsCancellationRequested)
             {
@@ -155,7 +155,7 @@ namespace DiskSpaceCleaner.Services
             }
 
             long currentTotalSize = 0;
-            long deletableSize = 0;
+            long claimedSize = 0;
 
             // Counted before the early exits, so every visited directory advances progress,
             // including ones that fail to enumerate.
@@ -227,9 +227,9 @@ namespace DiskSpaceCleaner.Services
                         continue;
                     }
                     
-                    var (subDirTotalSize, subDirDeletableSize) = ScanDirectory(dir, results, minSizeThreshold, cancellationToken, allDirectories, ref scannedDirectories, totalDirectories, tempPath, junctionPoints, migratedDestinations);
+                    var (subDirTotalSize, subDirClaimedSize) = ScanDirectory(dir, results, minSizeThreshold, cancellationToken, allDirectories, ref scannedDirectories, totalDirectories, tempPath, junctionPoints, migratedDestinations);
                     currentTotalSize += subDirTotalSize;
-                    deletableSize += subDirDeletableSize;
+                    claimedSize += subDirClaimedSize;
                 }
             }
             catch (UnauthorizedAccessException)
@@ -242,13 +242,13 @@ namespace DiskSpaceCleaner.Services
             }
 
             // The part of this folder's size that is not already counted by reported descendants.
-            var currentDeletableSize = currentTotalSize - deletableSize;
+            var unclaimedSize = currentTotalSize - claimedSize;
             
             // 检查当前规范化路径
             var normalizedPath = _fileSystem.Path.GetFullPath(path);
             
             // The temp folder bypasses the threshold so that it always appears in the results.
-            if (normalizedPath.Equals(tempPath, StringComparison.OrdinalIgnoreCase) || (currentTotalSize >= minSizeThreshold && currentDeletableSize >= minSizeThreshold))
+            if (normalizedPath.Equals(tempPath, StringComparison.OrdinalIgnoreCase) || (currentTotalSize >= minSizeThreshold && unclaimedSize >= minSizeThreshold))
             {
                 if (!results.Any(f => _fileSystem.Path.GetFullPath(f.Path).Equals(normalizedPath, StringComparison.OrdinalIgnoreCase)))
                 {
@@ -261,7 +261,7 @@ namespace DiskSpaceCleaner.Services
                 return (currentTotalSize, currentTotalSize);
             }
 
-            return (currentTotalSize, deletableSize);
+            return (currentTotalSize, claimedSize);
         }
     }
 }

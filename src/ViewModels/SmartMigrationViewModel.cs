@@ -59,9 +59,9 @@ namespace DiskSpaceCleaner.ViewModels
             string[] sizes = { "B", "KB", "MB", "GB", "TB" };
             // Floor of the base-1024 log picks the unit, so 1536 gives order 1 and shows "1.5 KB".
             int order = Convert.ToInt32(Math.Floor(Math.Log(size, 1024)));
-            double formatFileSize = Math.Round(size / Math.Pow(1024, order), 1);
+            double scaledSize = Math.Round(size / Math.Pow(1024, order), 1);
             
-            return $"{formatFileSize} {sizes[order]}";
+            return $"{scaledSize} {sizes[order]}";
         }
     }
 

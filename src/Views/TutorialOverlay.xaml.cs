@@ -17,10 +17,9 @@ namespace DiskSpaceCleaner.Views
 
         private int _currentStep = 0;
         /// <summary>
-        /// There are four steps, 0 to 3; navigation bounds below use the literal 3, so this
-        /// constant does not limit them.
+        /// There are four steps, 0 to 3.
         /// </summary>
-        private const int TotalSteps = 3; // Steps 0, 1, 2, 3
+        private const int LastStep = 3;
 
         public TutorialOverlay()
         {
@@ -164,7 +163,7 @@ namespace DiskSpaceCleaner.Views
         private void NextStep_Click(object sender, RoutedEventArgs e)
         {
             // Step 3 shows only Finish, so the guard mostly covers repeated clicks.
-            if (_currentStep < 3) // 最後一步是 3 (0歡迎, 1自動清理, 2AI掃描, 3AI遷移)
+            if (_currentStep < LastStep) // 最後一步是 3 (0歡迎, 1自動清理, 2AI掃描, 3AI遷移)
             {
                 _currentStep++;
                 ShowStep(_currentStep);
