@@ -54,7 +54,7 @@ namespace DiskSpaceCleaner.Ntfs
                     switch (attribute)
                     {
                         case StandardInformationAttribute info:
-                            node.Attributes |= (Attributes)(ulong)info.FileAttributes;
+                            node.Attributes |= (Attributes)info.FileAttributes;
                             break;
                         // A file with several hard links keeps its first name; the DOS short name is skipped.
                         case FileNameAttribute name when node.Name == null && name.FileNameNamespace != NtfsNamespace.Dos:

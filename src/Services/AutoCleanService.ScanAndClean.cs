@@ -204,7 +204,7 @@ public partial class AutoCleanService : IAutoCleanService
                 }
 
                 // Any Id not listed returns false, which the batch loop records as a failure.
-                var isSuccess = item.Id switch
+                return item.Id switch
                 {
                     "Temp_All" => CleanAllTemp(),
                     "Cache_WindowsUpdate" => CleanWindowsUpdateCache(),
@@ -268,8 +268,6 @@ public partial class AutoCleanService : IAutoCleanService
                     "AI_DeprecatedCache" => CleanDeprecatedCache(),
                     _ => false
                 };
-
-                return isSuccess;
             }
             catch
             {

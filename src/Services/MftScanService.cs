@@ -138,7 +138,6 @@ namespace DiskSpaceCleaner.Services
                 var hardLinkIndices = new HashSet<uint>();
 
                 int directoryCount = 0;
-                int skippedDirs = 0;
                 int fileCount = 0;
                 int skippedFiles = 0;
                 int hardLinkSkippedFiles = 0;

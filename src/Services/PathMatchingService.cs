@@ -169,12 +169,11 @@ public class PathMatchingService : IPathMatchingService
         // 3. 用户名部分用 *：保留上下文，允许任何用户名
         // 4. 其他文件夹名保留，用于分类
 
-        var result = new System.Collections.Generic.List<string>();
+        var result = new List<string>();
 
         for (int i = 0; i < parts.Length; i++)
         {
             var part = parts[i];
-            var lowerPart = part.ToLowerInvariant();
 
             // 驱动器：不加入结果
             if (i == 0 && part.Length == 2 && part[1] == ':')
