@@ -146,7 +146,7 @@ public class ApiClient : IApiClient
             var descriptionsContent = await descriptionsResponse.Content.ReadAsStringAsync();
             // Deserialization uses the default case-sensitive options, so the JSON keys must match
             // the snake_case property names exactly.
-            var supabaseDescriptions = System.Text.Json.JsonSerializer.Deserialize<List<SupabaseFolderDescription>>(descriptionsContent);
+            var supabaseDescriptions = JsonSerializer.Deserialize<List<SupabaseFolderDescription>>(descriptionsContent);
 
             if (supabaseDescriptions == null)
             {
@@ -188,7 +188,7 @@ public class ApiClient : IApiClient
             if (migrationsResponse?.IsSuccessStatusCode == true)
             {
                 var migrationsContent = await migrationsResponse.Content.ReadAsStringAsync();
-                var supabaseMigrations = System.Text.Json.JsonSerializer.Deserialize<List<SupabaseMigrationSuggestion>>(migrationsContent);
+                var supabaseMigrations = JsonSerializer.Deserialize<List<SupabaseMigrationSuggestion>>(migrationsContent);
 
                 if (supabaseMigrations != null)
                 {
@@ -286,7 +286,7 @@ public class ApiClient : IApiClient
             if (response.IsSuccessStatusCode)
             {
                 var content = await response.Content.ReadAsStringAsync();
-                var supabaseData = System.Text.Json.JsonSerializer.Deserialize<List<SupabaseMigrationSuggestion>>(content);
+                var supabaseData = JsonSerializer.Deserialize<List<SupabaseMigrationSuggestion>>(content);
 
                 if (supabaseData != null)
                 {
@@ -370,7 +370,7 @@ public class ApiClient : IApiClient
                 if (queryResponse.IsSuccessStatusCode)
                 {
                     var content = await queryResponse.Content.ReadAsStringAsync();
-                    var existing = System.Text.Json.JsonSerializer.Deserialize<List<Dictionary<string, System.Text.Json.JsonElement>>>(content);
+                    var existing = JsonSerializer.Deserialize<List<Dictionary<string, JsonElement>>>(content);
                     if (existing != null)
                     {
                         foreach (var item in existing)

@@ -27,12 +27,12 @@ namespace DiskSpaceCleaner.Services
         /// <summary>
         /// Restores a single folder from hard link backup and removes the hard link.
         /// </summary>
-        Task<bool> RestoreHardLinkAsync(string backupId, System.IProgress<string>? progress = null);
+        Task<bool> RestoreHardLinkAsync(string backupId, IProgress<string>? progress = null);
 
         /// <summary>
         /// Restores all hard link backups.
         /// </summary>
-        Task<int> RestoreAllHardLinksAsync(System.IProgress<string>? progress = null);
+        Task<int> RestoreAllHardLinksAsync(IProgress<string>? progress = null);
 
         /// <summary>
         /// Deletes a backup entry (removes hard link record from database).

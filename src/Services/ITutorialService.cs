@@ -1,4 +1,3 @@
-#nullable enable
 namespace DiskSpaceCleaner.Services;
 
 /// <summary>

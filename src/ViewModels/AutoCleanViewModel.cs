@@ -212,7 +212,7 @@ namespace DiskSpaceCleaner.ViewModels
                 // after the busy flags change.
                 Application.Current?.Dispatcher.Invoke(() =>
                 {
-                    System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+                    CommandManager.InvalidateRequerySuggested();
                 });
             }
         }
@@ -310,7 +310,7 @@ namespace DiskSpaceCleaner.ViewModels
                 _cancellationTokenSource = null;
                 Application.Current?.Dispatcher.Invoke(() =>
                 {
-                    System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+                    CommandManager.InvalidateRequerySuggested();
                 });
             }
         }
@@ -424,7 +424,7 @@ namespace DiskSpaceCleaner.ViewModels
         /// <summary>
         /// 显示重启对话框
         /// </summary>
-        private void ShowRebootDialog(System.Collections.Generic.List<string> requiresRebootItems)
+        private void ShowRebootDialog(List<string> requiresRebootItems)
         {
             // The separator supplies the bullet only between entries. The localized template is
             // expected to place the first bullet itself.

@@ -24,8 +24,8 @@ namespace DiskSpaceCleaner.ViewModels
         /// </summary>
         public event EventHandler? CanExecuteChanged
         {
-            add => System.Windows.Input.CommandManager.RequerySuggested += value;
-            remove => System.Windows.Input.CommandManager.RequerySuggested -= value;
+            add => CommandManager.RequerySuggested += value;
+            remove => CommandManager.RequerySuggested -= value;
         }
 
         public bool CanExecute(object? parameter) => _canExecute == null || _canExecute();
@@ -48,8 +48,8 @@ namespace DiskSpaceCleaner.ViewModels
 
         public event EventHandler? CanExecuteChanged
         {
-            add => System.Windows.Input.CommandManager.RequerySuggested += value;
-            remove => System.Windows.Input.CommandManager.RequerySuggested -= value;
+            add => CommandManager.RequerySuggested += value;
+            remove => CommandManager.RequerySuggested -= value;
         }
 
         /// <summary>
