@@ -5,7 +5,7 @@ using Microsoft.Extensions.Logging;
 namespace DiskSpaceCleaner.Services
 {
     /// <summary>
-    /// Servizio di pulizia automatica che gestisce la pulizia intelligente del sistema
+    /// Auto Clean service: scans and cleans the system caches, temporary files and leftovers
     /// </summary>
     public partial class AutoCleanService : IAutoCleanService
     {
